@@ -134,8 +134,8 @@ namespace StorageAnalyzer
         }
 
         /// <summary>
-        /// Not saved here, unlike LastScanTime and TotalSize; the flag reaches storage only when
-        /// some other save happens.
+        /// Saved like LastScanTime and TotalSize, so that a scan which dies with the process is still
+        /// marked as running at the next start, where GetScanStatus rolls it back.
         /// </summary>
         public bool IsScanning
         {
@@ -157,6 +157,7 @@ namespace StorageAnalyzer
                     NotifyPropertyChanged("IsScanNowButtonEnabled");
                     NotifyPropertyChanged("IsCancelScanButtonEnabled");
                     NotifyPropertyChanged("ScanNowMessage");
+                    SaveScanStatusToIsolatedStorage();
                 }
             }
         }

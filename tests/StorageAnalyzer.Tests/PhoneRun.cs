@@ -45,10 +45,16 @@ namespace StorageAnalyzer.Tests
             return screen.ToString();
         }
 
-        public string Type(string command)
+        /// <summary>
+        /// Types the commands at once, without waiting for a screen between them.
+        /// </summary>
+        public string Type(params string[] commands)
         {
-            process.StandardInput.WriteLine(command);
-            return Screen = Read();
+            foreach (string command in commands)
+                process.StandardInput.WriteLine(command);
+            foreach (string command in commands)
+                Screen = Read();
+            return Screen;
         }
 
         /// <summary>
@@ -95,6 +101,12 @@ namespace StorageAnalyzer.Tests
             if (readOnly)
                 File.SetAttributes(file, FileAttributes.ReadOnly);
             return size;
+        }
+
+        public void AddMany(string folder, int count)
+        {
+            for (int i = 0; i < count; i++)
+                Add(Path.Combine(folder, "f" + i), 1);
         }
 
         public PhoneRun Start()
