@@ -40,9 +40,11 @@ namespace StorageAnalyzer.Tests
             {
                 phone.Add("Windows/a.dat", 2048);
                 using (PhoneRun run = phone.Start())
-                {
                     TestPhone.Scan(run);
-                    phone.AddMany("Windows/many", 5000);
+                // Big enough that a scan in a new process is still running when cancelled.
+                phone.AddMany("Windows/many", 10000);
+                using (PhoneRun run = phone.Start())
+                {
                     run.Type("tap GridButtonScan");
                     Assert.StartsWith("MainPage", run.Type("tap buttonScanNow", "tap buttonCancelScan"));
                     run.WaitFor("最后一次扫描");
@@ -62,7 +64,7 @@ namespace StorageAnalyzer.Tests
                 phone.Add("Windows/a.dat", 2048);
                 using (PhoneRun run = phone.Start())
                     TestPhone.Scan(run);
-                phone.AddMany("Windows/many", 5000);
+                phone.AddMany("Windows/many", 10000);
                 using (PhoneRun run = phone.Start())
                 {
                     run.Type("tap GridButtonScan");
