@@ -98,7 +98,7 @@ namespace StorageAnalyzer
             long otherSize = rootFolder.Size;
             var documentsFolders = from root in this._fsDB.Items.Where(fsItem => fsItem.ID == 1)
                                    join folder in this._fsDB.Items on root.ID equals folder.ParentID
-                                   where folder.Name == "我的文档"
+                                   where folder.Name == "My Documents"
                                    select folder;
             var zuneFolders = from documentsFolder in documentsFolders
                               join folder in this._fsDB.Items on documentsFolder.ID equals folder.ParentID
@@ -106,7 +106,7 @@ namespace StorageAnalyzer
                               select folder;
             var contentFolders = from zuneFolder in zuneFolders
                                  join folder in this._fsDB.Items on zuneFolder.ID equals folder.ParentID
-                                 where folder.Name == "内容"
+                                 where folder.Name == "Content"
                                  select folder;
             var mediaFolders = from contentFolder in contentFolders
                                join folder in this._fsDB.Items on contentFolder.ID equals folder.ParentID

@@ -68,7 +68,7 @@ namespace StorageAnalyzer.Tests
                 Thread.Sleep(50);
                 Type("show");
             }
-            Assert.Contains(text, Screen);
+            Assert.True(Screen.Contains(text), "Not found: " + text + "\n" + Screen);
             return Screen;
         }
 
@@ -101,6 +101,13 @@ namespace StorageAnalyzer.Tests
             if (readOnly)
                 File.SetAttributes(file, FileAttributes.ReadOnly);
             return size;
+        }
+
+        public long Add(string path, string text)
+        {
+            Add(path, 0);
+            File.WriteAllText(Path.Combine(Root, path), text);
+            return new FileInfo(Path.Combine(Root, path)).Length;
         }
 
         public void AddMany(string folder, int count)
