@@ -33,38 +33,49 @@ namespace StorageAnalyzer.Tests
             }
         }
 
+        /// <summary>
+        /// A phone scanned once with 2KB in Windows, then given files enough that a scan in a new
+        /// process is still running when it is cancelled or killed.
+        /// </summary>
+        static TestPhone ScannedThenGrown()
+        {
+            TestPhone phone = new TestPhone();
+            phone.Add("Windows/a.dat", 2048);
+            using (PhoneRun run = phone.Start())
+                TestPhone.Scan(run);
+            phone.AddMany("Windows/many", 10000);
+            return phone;
+        }
+
+        /// <summary>
+        /// The status and the database are those of the first scan.
+        /// </summary>
+        static void AssertFirstScan(PhoneRun run)
+        {
+            Assert.Contains("总大小: 2KB", run.Screen);
+            run.Type("tap GridButtonAnalyze");
+            run.Type("select StorageAnalyzerPivot 1");
+            run.WaitFor("Windows 2KB");
+        }
+
         [Fact]
         public void CancelGoesBackAtOnceAndTheDatabaseOfThePreviousScanReturns()
         {
-            using (TestPhone phone = new TestPhone())
+            using (TestPhone phone = ScannedThenGrown())
+            using (PhoneRun run = phone.Start())
             {
-                phone.Add("Windows/a.dat", 2048);
-                using (PhoneRun run = phone.Start())
-                    TestPhone.Scan(run);
-                // Big enough that a scan in a new process is still running when cancelled.
-                phone.AddMany("Windows/many", 10000);
-                using (PhoneRun run = phone.Start())
-                {
-                    run.Type("tap GridButtonScan");
-                    Assert.StartsWith("MainPage", run.Type("tap buttonScanNow", "tap buttonCancelScan"));
-                    run.WaitFor("最后一次扫描");
-                    Assert.Contains("总大小: 2KB", run.Screen);
-                    run.Type("tap GridButtonAnalyze");
-                    run.Type("select StorageAnalyzerPivot 1");
-                    run.WaitFor("Windows 2KB");
-                }
+                run.Type("tap GridButtonScan");
+                Assert.StartsWith("MainPage", run.Type("tap buttonScanNow", "tap buttonCancelScan"));
+                run.WaitFor("最后一次扫描");
+                AssertFirstScan(run);
             }
         }
 
         [Fact]
         public void AScanThatDiedWithTheProcessIsRolledBackAtTheNextStart()
         {
-            using (TestPhone phone = new TestPhone())
+            using (TestPhone phone = ScannedThenGrown())
             {
-                phone.Add("Windows/a.dat", 2048);
-                using (PhoneRun run = phone.Start())
-                    TestPhone.Scan(run);
-                phone.AddMany("Windows/many", 10000);
                 using (PhoneRun run = phone.Start())
                 {
                     run.Type("tap GridButtonScan");
@@ -73,10 +84,7 @@ namespace StorageAnalyzer.Tests
                 using (PhoneRun run = phone.Start())
                 {
                     Assert.Contains("最后扫描时间: ", run.Screen);
-                    Assert.Contains("总大小: 2KB", run.Screen);
-                    run.Type("tap GridButtonAnalyze");
-                    run.Type("select StorageAnalyzerPivot 1");
-                    run.WaitFor("Windows 2KB");
+                    AssertFirstScan(run);
                 }
             }
         }
