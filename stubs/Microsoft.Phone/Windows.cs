@@ -210,7 +210,7 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Reads every binding again from the data context, here and in the children that inherit it.
+        /// Moves the bindings to a new data context, here and in the children that inherit it.
         /// </summary>
         internal void Refresh()
         {
@@ -316,8 +316,8 @@ namespace System.Windows.Data
                 source = context;
                 if (source is INotifyPropertyChanged)
                     ((INotifyPropertyChanged)source).PropertyChanged += SourceChanged;
+                Update();
             }
-            Update();
         }
 
         void SourceChanged(object sender, PropertyChangedEventArgs e)
