@@ -148,6 +148,7 @@ namespace StorageAnalyzer
                 if (value != ScanStatus.IsScanning)
                 {
                     ScanStatus.IsScanning = value;
+                    NotifyPropertyChanged("LastScanTimeString");
                     NotifyPropertyChanged("ScanButtonStatus");
                     NotifyPropertyChanged("IsAnalyzeButtonEnabled");
                     NotifyPropertyChanged("AnalyzeButtonStatus");

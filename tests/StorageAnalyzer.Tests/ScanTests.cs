@@ -80,6 +80,7 @@ namespace StorageAnalyzer.Tests
                 {
                     run.Type("tap GridButtonScan");
                     Assert.Contains("扫描中...", run.Type("tap buttonScanNow"));
+                    Assert.Contains("扫描过程中", run.Type("back"));
                 }
                 using (PhoneRun run = phone.Start())
                 {
