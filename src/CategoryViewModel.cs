@@ -34,6 +34,8 @@ namespace StorageAnalyzer
         
         void CategoryViewBW_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                Helper.ErrorMessage(e.Error.Message);
             IsAnalyzing = false;
         }
 
@@ -47,8 +49,11 @@ namespace StorageAnalyzer
             // call from this thread.
             IsAnalyzing = true;
             this._fsDB = new FSDataContext(FSDataContext.DBConnectionString);
-            LoadCategoryItemsFromDatabase();
-            this._fsDB.Dispose();
+            try
+            {
+                LoadCategoryItemsFromDatabase();
+            }
+            finally { this._fsDB.Dispose(); }
         }
 
         private bool _IsAnalyzing;
@@ -73,8 +78,11 @@ namespace StorageAnalyzer
         private void Init()
         {
             this._fsDB = new FSDataContext(FSDataContext.DBConnectionString);
-            LoadCategoryItemsFromDatabase();
-            this._fsDB.Dispose();
+            try
+            {
+                LoadCategoryItemsFromDatabase();
+            }
+            finally { this._fsDB.Dispose(); }
         }
 
         private FSDataContext _fsDB;
@@ -143,18 +151,22 @@ namespace StorageAnalyzer
                     };
                 }
             }
-            // Media sizes are subtracted only when all three folders were found. If any is
-            // missing, "other" keeps the media sizes and the missing entry is added to the list as
-            // null.
-            if (videoItem != null && audioItem != null && pictureItem != null)
-            {
-                otherSize = otherSize - videoItem.Size - audioItem.Size - pictureItem.Size;
-            }
+            // Each media folder that was found is subtracted from "other"; a missing one is left
+            // out of the list.
+            if (videoItem != null)
+                otherSize -= videoItem.Size;
+            if (audioItem != null)
+                otherSize -= audioItem.Size;
+            if (pictureItem != null)
+                otherSize -= pictureItem.Size;
             ((Deployment.Current as Deployment).Dispatcher).BeginInvoke(() =>
                 {
-                    this._items.Add(videoItem);
-                    this._items.Add(audioItem);
-                    this._items.Add(pictureItem);
+                    if (videoItem != null)
+                        this._items.Add(videoItem);
+                    if (audioItem != null)
+                        this._items.Add(audioItem);
+                    if (pictureItem != null)
+                        this._items.Add(pictureItem);
                     NotifyPropertyChanged(string.Empty);
                 });
             // Single throws if the root has no "Applications" child, or has more than one.
@@ -235,7 +247,9 @@ namespace StorageAnalyzer
                     };
                     appItem.Children.Add(installItem);
                     appItem.Children.Add(dataItem);
-                    applicationsItem.Children.Add(appItem);
+                    // The Application item is already on the UI thread, so its children are added
+                    // there.
+                    ((Deployment.Current as Deployment).Dispatcher).BeginInvoke(() => appItem.ParentItem.Children.Add(appItem));
                 }
                 catch (Exception)
                 { }

@@ -33,7 +33,6 @@ namespace StorageAnalyzer
                               where FSItem.ID == 1
                               select FSItem).Single();
                 _fsItem = query1;
-                _fsDB.Dispose();
                 Parent = null;
 
             }
@@ -41,6 +40,7 @@ namespace StorageAnalyzer
             {
                 Helper.ErrorMessage(e.Message);
             }
+            finally { _fsDB.Dispose(); }
         }
 
         public FolderViewModel(FSItem fsItem, FolderViewModel parent)

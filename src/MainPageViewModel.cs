@@ -86,7 +86,7 @@ namespace StorageAnalyzer
                     NotifyPropertyChanged("LastScanTimeString");
                     // Dependents of LastScanTime are raised by name, so a new property derived
                     // from it must be added to this list.
-                    NotifyPropertyChanged("LastScanAvailable");
+                    NotifyPropertyChanged("IsLastScanAvailable");
                     NotifyPropertyChanged("IsAnalyzeButtonEnabled");
                     NotifyPropertyChanged("AnalyzeButtonStatus");
                     NotifyPropertyChanged("IsCleanButtonEnabled");
@@ -385,13 +385,15 @@ namespace StorageAnalyzer
                         }
                         catch
                         {
+                            // As after a failed restore on cancel, no scan point is left.
+                            TempScanStatus.LastScanTime = DateTime.MinValue;
                         }
                     }
 
 
-                    // Cleared whether or not a restore was needed, because no scan from an earlier
-                    // run can still be running.
-                    TempScanStatus.IsScanning = false;
+                    // No scan from an earlier run can still be running; the flag mirrors a worker
+                    // of this run that may be.
+                    TempScanStatus.IsScanning = App.ScanBackgroundWorker.IsBusy;
                     ScanStatus = TempScanStatus;
                 }
                 else
@@ -413,6 +415,7 @@ namespace StorageAnalyzer
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Dispose();
             }
         }
 
@@ -438,6 +441,7 @@ namespace StorageAnalyzer
             finally
             {
                 mutex.ReleaseMutex();
+                mutex.Dispose();
             }
         }
         #endregion

@@ -64,8 +64,8 @@ namespace StorageAnalyzer
 
             App.MainPageViewModel.IsScanning = false;
 
-            // On cancel, the partial database is replaced by the backup taken at scan start, so
-            // the previous results return.
+            // On cancel or failure, the partial database is replaced by the backup taken at scan
+            // start, so the previous results return.
             if (e.Cancelled)
             {
                 try
@@ -160,6 +160,8 @@ namespace StorageAnalyzer
             catch (Exception ex)
             {
                 Helper.ErrorMessage(ex.Message);
+                // A failed scan is rolled back like a cancelled one.
+                e.Cancel = true;
             }
             finally { _db.Dispose(); }
         }

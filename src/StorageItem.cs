@@ -40,6 +40,8 @@ namespace StorageAnalyzer
                 // Null is ignored, so Children cannot be reset to null once set.
                 if ((value != null) && (value != _Children))
                 {
+                    if (_Children != null)
+                        _Children.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(_Children_CollectionChanged);
                     _Children = value;
                     // Adding to or removing from the collection refreshes both the list and the
                     // child indicator.

@@ -59,6 +59,9 @@ namespace StorageAnalyzer.Tests
                 phone.Add("Windows/a/f1", 2048);
                 phone.Add("Windows/a/rom.dll", 100, readOnly: true);
                 Directory.CreateDirectory(Path.Combine(phone.Root, "Windows/empty"));
+                // Every phone has these, and the categories look for them.
+                Directory.CreateDirectory(Path.Combine(phone.Root, "Applications/Install"));
+                Directory.CreateDirectory(Path.Combine(phone.Root, "Applications/Data"));
                 phone.Add("Windows/z.dat", 1024);
                 using (PhoneRun run = phone.Start())
                 {
