@@ -49,9 +49,9 @@ namespace StorageAnalyzer
             {
                 if (_name != value)
                 {
-                    NotifyPropertyChanging("名称");
+                    NotifyPropertyChanging("Name");
                     _name = value;
-                    NotifyPropertyChanged("名称");
+                    NotifyPropertyChanged("Name");
                 }
             }
         }
@@ -68,9 +68,9 @@ namespace StorageAnalyzer
             {
                 if (_size != value)
                 {
-                    NotifyPropertyChanging("大小");
+                    NotifyPropertyChanging("Size");
                     _size = value;
-                    NotifyPropertyChanged("大小");
+                    NotifyPropertyChanged("Size");
                 }
             }
         }
