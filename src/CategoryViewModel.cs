@@ -159,7 +159,7 @@ namespace StorageAnalyzer
                 otherSize -= audioItem.Size;
             if (pictureItem != null)
                 otherSize -= pictureItem.Size;
-            ((Deployment.Current as Deployment).Dispatcher).BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     if (videoItem != null)
                         this._items.Add(videoItem);
@@ -177,7 +177,7 @@ namespace StorageAnalyzer
                 Size = applicationsFolder.Size,
                 Children = new ObservableCollection<StorageItem>()
             };
-            ((Deployment.Current as Deployment).Dispatcher).BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     this._items.Add(applicationsItem);
                     NotifyPropertyChanged(string.Empty);
@@ -186,7 +186,7 @@ namespace StorageAnalyzer
             // The lambda below reads otherSize only when it runs, after this last change. For
             // example, root 1000, media 100 + 200 + 300 and applications 250 give Other = 150.
             otherSize -= applicationsFolder.Size;
-            ((Deployment.Current as Deployment).Dispatcher).BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 StorageItem otherItem = new StorageItem()
                 {
@@ -205,8 +205,8 @@ namespace StorageAnalyzer
             FSItem installFolder = this._fsDB.Items.Single(x => x.ParentID == ApplicationsFolder.ID && x.Name == "Install");
             FSItem dataFolder = this._fsDB.Items.Single(x => x.ParentID == ApplicationsFolder.ID && x.Name == "Data");
 
-            var installItems = this._fsDB.Items.Cast<FSItem>().Where(fsItem => fsItem.ParentID == installFolder.ID);
-            var dataItems = this._fsDB.Items.Cast<FSItem>().Where(fsItem => fsItem.ParentID == dataFolder.ID);
+            var installItems = this._fsDB.Items.Where(fsItem => fsItem.ParentID == installFolder.ID);
+            var dataItems = this._fsDB.Items.Where(fsItem => fsItem.ParentID == dataFolder.ID);
             // This is an inner join on folder name, so an app appears only if it has both an
             // Install and a Data folder. Apps are sorted by combined size, largest first.
             var applications = from installItem in installItems
@@ -249,7 +249,7 @@ namespace StorageAnalyzer
                     appItem.Children.Add(dataItem);
                     // The Application item is already on the UI thread, so its children are added
                     // there.
-                    ((Deployment.Current as Deployment).Dispatcher).BeginInvoke(() => appItem.ParentItem.Children.Add(appItem));
+                    Deployment.Current.Dispatcher.BeginInvoke(() => appItem.ParentItem.Children.Add(appItem));
                 }
                 catch (Exception)
                 { }
@@ -267,7 +267,7 @@ namespace StorageAnalyzer
         /// </summary>
         private void DelegateNotifyPropertyChanged(string propertyName)
         {
-            (Deployment.Current as Deployment).Dispatcher.BeginInvoke(() =>
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 NotifyPropertyChanged(propertyName);
             });

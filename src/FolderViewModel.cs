@@ -110,7 +110,7 @@ namespace StorageAnalyzer
             {
                 // The query is deferred, so it actually runs when enumerated inside the dispatcher
                 // callback. The context must be disposed only after that.
-                var fsItems = from FSItem in (_fsDB.Items).Cast<FSItem>()
+                var fsItems = from FSItem in _fsDB.Items
                               where FSItem.ParentID == _fsItem.ID
                               select FSItem;
                 Deployment.Current.Dispatcher.BeginInvoke(

@@ -18,7 +18,7 @@ namespace StorageAnalyzer
         /// </summary>
         public static string FormatFileSizeString(long FileSize)
         {
-            double DFileSize = (double)FileSize;
+            double DFileSize = FileSize;
             // Tests strictly greater, so exactly 1 GiB is still shown in MB, as 1,024MB.
             if (DFileSize > 1024 * 1024 * 1024)
             {
