@@ -29,10 +29,9 @@ namespace StorageAnalyzer
             {
 
                 _fsDB = new FSDataContext(FSDataContext.DBConnectionString);
-                var query1 = (from FSItem in _fsDB.Items
-                              where FSItem.ID == 1
-                              select FSItem).Single();
-                _fsItem = query1;
+                _fsItem = (from item in _fsDB.Items
+                           where item.ID == 1
+                           select item).Single();
                 Parent = null;
 
             }
@@ -110,9 +109,9 @@ namespace StorageAnalyzer
             {
                 // The query is deferred, so it actually runs when enumerated inside the dispatcher
                 // callback. The context must be disposed only after that.
-                var fsItems = from FSItem in _fsDB.Items
-                              where FSItem.ParentID == _fsItem.ID
-                              select FSItem;
+                var fsItems = from item in _fsDB.Items
+                              where item.ParentID == _fsItem.ID
+                              select item;
                 Deployment.Current.Dispatcher.BeginInvoke(
                     () =>
                     {
